@@ -77,6 +77,10 @@ namespace PI_EvvoBex
                         if (myVal.Value is System.DBNull)
                             continue;
 
+                        // El valor en el límite con la ventana siguiente se toma solo de ésta
+                        if (nextTime < fechaFin && myVal.TimeStamp.LocalDate.ToString("yyyy-MM-dd HH:mm") == tFinal)
+                            continue;
+
                         double valor;
                         if (double.TryParse(myVal.Value.ToString(), out valor))
                         {
