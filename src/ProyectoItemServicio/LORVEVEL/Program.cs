@@ -74,7 +74,7 @@ namespace PI_EvvoBex
 
                     foreach (PIValue myVal in myVals)
                     {
-                        if (myVal.Value is System.DBNull)
+                        if (myVal.Value is DBNull)
                             continue;
 
                         // El valor en el límite con la ventana siguiente se toma solo de ésta
@@ -138,7 +138,7 @@ namespace PI_EvvoBex
             return lista;
         }
 
-        static void GuardarResultadosComoJson(List<PI_EvvoBex.TagResult> resultados, string ruta)
+        static void GuardarResultadosComoJson(List<TagResult> resultados, string ruta)
         {
             using (StreamWriter writer = new StreamWriter(ruta))
             {
